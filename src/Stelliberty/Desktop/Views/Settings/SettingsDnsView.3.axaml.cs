@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace Stelliberty.Desktop.Views.Settings;
+
+public sealed partial class SettingsDnsView : UserControl
+{
+}

@@ -1,0 +1,15 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+
+namespace Stelliberty.Desktop.Views
+{
+    public sealed partial class RuleView : UserControl
+    {
+        public RuleView()
+        {
+            // Loads rule_view.axaml; without it the page has no controls.
+            InitializeComponent(loadXaml: true);
+        }
+    }
+}
