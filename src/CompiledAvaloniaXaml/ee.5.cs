@@ -15,7 +15,6 @@ using IconPacks.Avalonia.MingCuteIcons;
 
 namespace CompiledAvaloniaXaml
 {
-    [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     public partial class ee
     {
         /// <summary>

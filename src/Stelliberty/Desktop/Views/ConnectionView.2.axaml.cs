@@ -3,28 +3,16 @@ namespace Stelliberty.Desktop.Views;
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
-using Avalonia.Interactivity;
-using Avalonia.LogicalTree;
-using Avalonia.Markup.Xaml;
 using Stelliberty.Desktop.Controls;
-using Stelliberty.Desktop.Localizations;
-using Stelliberty.Application.Handlers;
-using Stelliberty.Application.Messages;
-using Stelliberty.Application.Notices;
-using Stelliberty.Domain.Connection;
-using Stelliberty.Domain.Preferences;
-using Stelliberty.Application.Runtime;
-using Stelliberty.Desktop.ViewModels;
-using Avalonia;
 
 // 连接视图
 public sealed partial class ConnectionView : UserControl {
   // 连接卡片列表的虚拟化换行面板模板
   private static readonly ITemplate<Panel?> _connectionCardsPanelTemplate =
-    new FuncTemplate<Panel?>(CreateConnectionCardsPanel);
+    new FuncTemplate<Panel?>(() => BuildConnectionListPanel(null));
 
   // 创建连接卡片面板（最小宽度/卡片高度/行距/列距/边距）
-  private static Panel? CreateConnectionCardsPanel() {
+  private static Panel? BuildConnectionListPanel(System.IServiceProvider? serviceProvider) {
     // Built through a template so every items host that applies it gets its own new panel, since
     // one panel instance cannot be the child of two controls.
     var panel = new VirtualizingWrapPanel();

@@ -1,13 +1,11 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Markup.Xaml;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Animation;
 using Avalonia.Animation.Easings;
 using Avalonia.Automation;
-using Avalonia.Controls.Presenters;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -23,11 +21,6 @@ namespace Stelliberty.Desktop.Views;
 /// </summary>
 public sealed partial class ConnectionView : UserControl
 {
-    public ConnectionView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// The column widths are recalculated on every render pass while the details are visible. This
     /// keeps them in step with the current width of the control, but it also means the call runs on
@@ -37,9 +30,9 @@ public sealed partial class ConnectionView : UserControl
     {
         base.Render(context);
 
-        if (DataContext is ConnectionPageViewModel vm)
+        if (DataContext is ConnectionViewModel vm)
         {
-            if (vm.IsDetailVisible)
+            if (vm.IsDetailDialogOpen)
             {
                 vm.RecalculateColumnMaxWidths(Bounds.Width);
             }
@@ -127,7 +120,7 @@ public sealed partial class ConnectionView : UserControl
     /// <summary>
     /// 构建单个连接卡片。
     /// </summary>
-    private Border BuildConnectionCard()
+    private Border BuildConnectionRow(IServiceProvider? serviceProvider)
     {
         // Cards hold the page's name scope only weakly, so a card that outlives the page does not
         // keep the page alive. The command bindings resolve "ConnectionPageRoot" through this
@@ -285,11 +278,11 @@ public sealed partial class ConnectionView : UserControl
     private static Binding CreatePageCommandBinding(string commandName, WeakReference<INameScope?> pageScope)
     {
         // This binds to the page's DataContext through the named root element, so every card
-        // reaches the same page command. The card's Id goes in as the CommandParameter.
+        // reaches the same page command. The card's Id goes in as the CommandParameter. The name
+        // resolves in the page's name scope, where Build registers the root.
         return new Binding($"DataContext.{commandName}")
         {
             ElementName = "ConnectionPageRoot",
-            NameScope = pageScope,
         };
     }
 
@@ -351,6 +344,6 @@ public sealed partial class ConnectionView : UserControl
 
     private void InitializeComponent()
     {
-        AvaloniaXamlLoader.Load(this);
+        Build(null, this);
     }
 }

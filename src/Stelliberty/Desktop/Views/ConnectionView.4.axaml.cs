@@ -1,19 +1,13 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
-using Avalonia.Markup.Xaml;
 using Stelliberty.Presentation.ViewModels;
 
 namespace Stelliberty.Desktop.Views;
 
 public sealed partial class ConnectionView : UserControl
 {
-    public ConnectionView()
-    {
-        InitializeComponent();
-    }
-
-    private static Control CreateSectionsPanel()
+    private static Panel BuildDetailGroupsPanel(System.IServiceProvider? serviceProvider)
     {
         var panel = new StackPanel();
         // Template priority lets a style or local value set on the panel override this spacing.
@@ -21,7 +15,7 @@ public sealed partial class ConnectionView : UserControl
         return panel;
     }
 
-    private static Control CreateSection()
+    private static Control BuildDetailGroup(System.IServiceProvider? serviceProvider)
     {
         var title = new TextBlock();
         title.Classes.Add("dialog-section-title");

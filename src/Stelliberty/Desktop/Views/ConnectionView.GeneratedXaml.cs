@@ -118,7 +118,7 @@ public sealed partial class ConnectionView : UserControl
         // The page root takes its DataContext from the view itself, so every ConnectionViewModel
         // binding below resolves against whatever DataContext the view is given. Until that is
         // set, the bindings have no source.
-        pageRoot.Bind(StyledElement.DataContextProperty, CompiledBinding.Create((ConnectionView view) => view.DataContext));
+        pageRoot.Bind(StyledElement.DataContextProperty, CompiledBinding.Create((ConnectionView view) => view.DataContext, rootObject));
         rootObject.Content = pageRoot;
 
         // Toolbar
@@ -128,6 +128,7 @@ public sealed partial class ConnectionView : UserControl
             Margin = new Thickness(8, 0, 25, 0),
         };
         AutomationProperties.SetAutomationId(toolbar, "Connections.Toolbar");
+        rootObject.SummaryCard = toolbar;
         pageRoot.Children.Add(toolbar);
 
         var toolbarGrid = new Grid
@@ -189,11 +190,11 @@ public sealed partial class ConnectionView : UserControl
             "Connections.Stat.Proxy",
             CompiledBinding.Create((ConnectionViewModel vm) => vm.ProxyCount),
             null));
-        statsPanel.Children.Add(CreateStat(
+        statsPanel.Children.Add(rootObject.UploadCard = CreateStat(
             "Common.Upload",
             CompiledBinding.Create((ConnectionViewModel vm) => vm.TotalUploadSpeedText),
             "Connections.TotalUploadSpeedText"));
-        statsPanel.Children.Add(CreateStat(
+        statsPanel.Children.Add(rootObject.DownloadCard = CreateStat(
             "Common.Download",
             CompiledBinding.Create((ConnectionViewModel vm) => vm.TotalDownloadSpeedText),
             "Connections.TotalDownloadSpeedText"));
@@ -341,6 +342,7 @@ public sealed partial class ConnectionView : UserControl
 
         var listScroll = new ScrollViewer();
         AutomationProperties.SetAutomationId(listScroll, "Connections.ListScroll");
+        rootObject.ConnectionListScroller = listScroll;
         // This is the exact negation of the empty-state binding, so the empty state and the list
         // are never both visible. Changing one of the two bindings without the other would show
         // both or neither.
@@ -361,7 +363,7 @@ public sealed partial class ConnectionView : UserControl
         // serviceProvider is passed on so that localized text inside the rows resolves the same
         // way as on the page.
         connectionList.ItemsPanel = new FuncTemplate<Panel?>(() => BuildConnectionListPanel(serviceProvider));
-        connectionList.ItemTemplate = new FuncDataTemplate<ConnectionRowViewModel>((_, _) => BuildConnectionRow(serviceProvider));
+        connectionList.ItemTemplate = new FuncDataTemplate<ConnectionRowViewModel>((_, _) => rootObject.BuildConnectionRow(serviceProvider));
         listScroll.Content = connectionList;
 
         // Detail dialog

@@ -1,23 +1,18 @@
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Controls.Notifications;
-using Avalonia.Controls.Presenters;
-using Avalonia.Input;
-using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using Avalonia.Media;
-using Avalonia.Platform.Storage;
-using Avalonia.Threading;
-using Avalonia.VisualTree;
 
 namespace Stelliberty.Desktop.Views;
 
 public sealed partial class ConnectionView : UserControl
 {
+    // The controls the entrance animation fades; Build sets them on the controls it creates.
+    private Control? BackgroundIcon;
+    private Control? SummaryCard;
+    private Control? UploadCard;
+    private Control? DownloadCard;
+    private Control? ConnectionListScroller;
+
     /// <summary>
-    /// Builds the connections page; its layout is loaded from the paired markup file when
-    /// constructed.
+    /// Builds the connections page; its layout is built in code by Build when constructed.
     /// </summary>
     public ConnectionView()
     {

@@ -1,7 +1,6 @@
 namespace Stelliberty.Desktop.Views.Settings;
 
 using Avalonia.Controls;
-using Stelliberty.Desktop.ViewModels.Settings;
 
 // 设置页网络功能视图
 public sealed partial class SettingsNetworkView : UserControl

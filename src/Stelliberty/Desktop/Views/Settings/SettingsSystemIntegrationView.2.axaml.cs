@@ -7,10 +7,6 @@ using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
 using IconPacks.Avalonia.MingCuteIcons;
-using Stelliberty.Application.Services.Settings;
-using Stelliberty.Desktop.Services.UI;
-using Stelliberty.Desktop.ViewModels.Settings;
-using Stelliberty.Desktop.Views.Files;
 
 namespace Stelliberty.Desktop.Views.Settings;
 
@@ -97,6 +93,43 @@ public sealed partial class SettingsSystemIntegrationView : UserControl
     border.Classes.Add("surface-panel");
     border.Classes.Add("list");
 
+    return border;
+  }
+
+  // The UWP loopback dialog's list: the plainest vertical panel.
+  private static Panel? BuildUwpLoopbackItemsPanel() => new StackPanel { Spacing = 4 };
+
+  /// <summary>
+  /// One app container of the UWP loopback dialog: its display name and package name, with a check
+  /// box bound to whether it is exempt from the loopback block.
+  /// </summary>
+  private static Control BuildUwpLoopbackItem()
+  {
+    var title = new TextBlock();
+    title.Classes.Add("settings-row-title");
+    title.Bind(TextBlock.TextProperty, new Binding("DisplayName"));
+    title.TextTrimming = TextTrimming.CharacterEllipsis;
+
+    var texts = new StackPanel { Spacing = 2, VerticalAlignment = VerticalAlignment.Center };
+    Grid.SetColumn(texts, 1);
+    texts.Children.Add(title);
+    var package = new TextBlock();
+    package.Classes.Add("settings-row-subtitle");
+    package.Bind(TextBlock.TextProperty, new Binding("PackageName"));
+    package.TextTrimming = TextTrimming.CharacterEllipsis;
+    texts.Children.Add(package);
+
+    var check = new CheckBox { VerticalAlignment = VerticalAlignment.Center };
+    check.Bind(AutomationProperties.AutomationIdProperty, new Binding("PackageName"));
+    check.Bind(ToggleButton.IsCheckedProperty, new Binding("IsExempt") { Mode = BindingMode.TwoWay });
+
+    var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*"), ColumnSpacing = 12 };
+    grid.Children.Add(check);
+    grid.Children.Add(texts);
+
+    var border = new Border { Padding = new Thickness(12, 8), Child = grid };
+    border.Classes.Add("surface-panel");
+    border.Classes.Add("list");
     return border;
   }
 

@@ -1,8 +1,4 @@
-using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Interactivity;
-using Avalonia.Markup.Xaml;
-using Stelliberty.Presentation.ViewModels;
 
 namespace Stelliberty.Desktop.Views.Settings;
 
@@ -12,9 +8,5 @@ namespace Stelliberty.Desktop.Views.Settings;
 public sealed partial class SettingsUpdateView : UserControl {
     public SettingsUpdateView() {
         InitializeComponent();
-    }
-
-    public void InitializeComponent(bool loadXaml = true) {
-        if (loadXaml) AvaloniaXamlLoader.Load(this);
     }
 }

@@ -1,0 +1,69 @@
+using Avalonia;
+using Avalonia.Automation;
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using IconPacks.Avalonia.MingCuteIcons;
+using Stelliberty.Desktop.Views.Settings;
+using Stelliberty.Presentation.ViewModels;
+
+namespace Stelliberty.Desktop;
+
+/// <summary>
+/// Hosts the settings pages: a header with the page's title and a back button, and every settings
+/// view, each showing itself while its page is the current one.
+/// </summary>
+public sealed class SettingsView : UserControl
+{
+    public SettingsView(SettingsViewModel settings)
+    {
+        DataContext = settings;
+
+        var back = new Button
+        {
+            Classes = { "settings-back" },
+            Content = new PackIconMingCuteIcons { Classes = { "icon" }, Width = 18, Height = 18, Kind = (PackIconMingCuteIconsKind)812 },
+            [!IsVisibleProperty] = new Binding(nameof(SettingsViewModel.CanGoBack)),
+            [!Button.CommandProperty] = new Binding(nameof(SettingsViewModel.GoBackCommand)),
+        };
+        AutomationProperties.SetAutomationId(back, "Settings.BackButton");
+        var title = new TextBlock
+        {
+            Classes = { "dialog-title" },
+            VerticalAlignment = VerticalAlignment.Center,
+            [!TextBlock.TextProperty] = new Binding(nameof(SettingsViewModel.PageTitle)),
+        };
+        AutomationProperties.SetAutomationId(title, "Settings.PageTitle");
+        var header = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10, Margin = new Thickness(8, 0, 25, 16), Children = { back, title } };
+
+        var update = new SettingsUpdateView();
+        update.Bind(IsVisibleProperty, new Binding(nameof(SettingsViewModel.CurrentPage)) { Converter = PageIs("update") });
+        var systemIntegration = new SettingsSystemIntegrationView();
+        systemIntegration.Bind(IsVisibleProperty, new Binding(nameof(SettingsViewModel.CurrentPage)) { Converter = PageIs("systemIntegration") });
+
+        var pages = new Panel
+        {
+            Margin = new Thickness(8, 0, 25, 24),
+            Children =
+            {
+                new SettingsRootView(),
+                new SettingsThemeView(),
+                new SettingsLanguageView { DataContext = settings.Language },
+                new SettingsClashFeaturesView(),
+                new SettingsAboutView(),
+                update,
+                new SettingsNetworkView(),
+                new SettingsPortControlView(),
+                systemIntegration,
+                new SettingsDnsView { DataContext = settings.Dns },
+                new SettingsPerformanceView(),
+                new SettingsCoreLogView(),
+            },
+        };
+        var scroller = new ScrollViewer { Content = pages };
+        Grid.SetRow(scroller, 1);
+        Content = new Grid { RowDefinitions = new RowDefinitions("Auto,*"), Children = { header, scroller } };
+    }
+
+    private static Avalonia.Data.Converters.FuncValueConverter<string, bool> PageIs(string page) => new(current => current == page);
+}

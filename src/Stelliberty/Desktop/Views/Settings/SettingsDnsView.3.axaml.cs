@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace Stelliberty.Desktop.Views.Settings;
-
-public sealed partial class SettingsDnsView : UserControl
-{
-}
