@@ -122,16 +122,11 @@ public sealed partial class ConnectionView : UserControl
     /// </summary>
     private Border BuildConnectionRow(IServiceProvider? serviceProvider)
     {
-        // Cards hold the page's name scope only weakly, so a card that outlives the page does not
-        // keep the page alive. The command bindings resolve "ConnectionPageRoot" through this
-        // scope, because a card's own DataContext is the connection item, not the page view model.
-        var pageScope = new WeakReference<INameScope?>(NameScope.GetNameScope(this));
-
         var hitArea = new Button
         {
             Classes = { "card-hit-area" },
             [!AutomationProperties.AutomationIdProperty] = new Binding("CardAutomationId"),
-            [!Button.CommandProperty] = CreatePageCommandBinding("ShowDetailCommand", pageScope),
+            [!Button.CommandProperty] = CreatePageCommandBinding("ShowDetailCommand"),
             [!Button.CommandParameterProperty] = new Binding("Id"),
         };
 
@@ -242,7 +237,7 @@ public sealed partial class ConnectionView : UserControl
             VerticalAlignment = VerticalAlignment.Top,
             Margin = new Thickness(0, 16, 16, 0),
             [!AutomationProperties.AutomationIdProperty] = new Binding("CloseAutomationId"),
-            [!Button.CommandProperty] = CreatePageCommandBinding("CloseConnectionCommand", pageScope),
+            [!Button.CommandProperty] = CreatePageCommandBinding("CloseConnectionCommand"),
             [!Button.CommandParameterProperty] = new Binding("Id"),
             Content = new PackIconMingCuteIcons
             {
@@ -275,14 +270,14 @@ public sealed partial class ConnectionView : UserControl
         };
     }
 
-    private static Binding CreatePageCommandBinding(string commandName, WeakReference<INameScope?> pageScope)
+    private static Binding CreatePageCommandBinding(string commandName)
     {
-        // This binds to the page's DataContext through the named root element, so every card
-        // reaches the same page command. The card's Id goes in as the CommandParameter. The name
-        // resolves in the page's name scope, where Build registers the root.
+        // This binds to the page's DataContext through the page itself, so every card reaches the
+        // same page command, because a card's own DataContext is the connection item, not the page
+        // view model. The card's Id goes in as the CommandParameter.
         return new Binding($"DataContext.{commandName}")
         {
-            ElementName = "ConnectionPageRoot",
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ConnectionView) },
         };
     }
 

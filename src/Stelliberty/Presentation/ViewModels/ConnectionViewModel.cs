@@ -25,6 +25,7 @@ public sealed partial class ConnectionViewModel : ViewModelBase
     private DateTime _lastPoll;
     private string _filter = "all";
     private string? _detailId;
+    private string? _lastError;
 
     public ConnectionViewModel(ClashClient? client)
     {
@@ -146,10 +147,14 @@ public sealed partial class ConnectionViewModel : ViewModelBase
         try
         {
             await call();
+            _lastError = null;
         }
         catch (Exception ex)
         {
-            AppLogger.Warning("Core call failed: " + ex.Message);
+            // A core that is down fails every poll; the log says so once.
+            if (ex.Message != _lastError)
+                AppLogger.Warning("Core call failed: " + ex.Message);
+            _lastError = ex.Message;
         }
     }
 

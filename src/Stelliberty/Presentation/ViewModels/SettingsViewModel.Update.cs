@@ -82,7 +82,7 @@ public sealed partial class UpdateSection : SettingsSection
     public void Schedule()
     {
         _timer.Stop();
-        if (!P.AutoCheckUpdates)
+        if (!P.AutoCheckUpdates || string.IsNullOrWhiteSpace(P.UpdateFeedUrl))
             return;
         var due = P.LastUpdateCheck is { } last ? last + Interval - DateTime.UtcNow : TimeSpan.Zero;
         _timer.Interval = due > TimeSpan.Zero ? due : TimeSpan.FromSeconds(1);
