@@ -66,11 +66,25 @@ public sealed class CoreHarness : IAsyncDisposable
     /// <summary>Lets the held requests be answered.</summary>
     public void Release() => _release.TrySetResult();
 
-    /// <summary>Sends a GET for the URL through the core's mixed port; completes when answered.</summary>
-    public Task<HttpResponseMessage> GetThroughProxyAsync(string url)
+    /// <summary>
+    /// Sends a GET for the URL through the core's mixed port on a connection of its own; completes
+    /// with all that came back ("" when the connection was closed before any answer).
+    /// </summary>
+    public async Task<string> GetThroughProxyAsync(string url)
     {
-        var client = new HttpClient(new HttpClientHandler { Proxy = new WebProxy($"http://127.0.0.1:{Preferences.MixedPort}"), UseProxy = true });
-        return client.GetAsync(url);
+        using var client = new TcpClient();
+        await client.ConnectAsync(IPAddress.Loopback, Preferences.MixedPort);
+        var stream = client.GetStream();
+        await stream.WriteAsync(Encoding.ASCII.GetBytes($"GET {url} HTTP/1.1\r\nHost: {new Uri(url).Authority}\r\n\r\n"));
+        using var reader = new StreamReader(stream);
+        try
+        {
+            return await reader.ReadToEndAsync();
+        }
+        catch (IOException)
+        {
+            return "";
+        }
     }
 
     private async Task ServeAsync()

@@ -34,7 +34,7 @@ public class CoreTests
         Assert.Equal("DIRECT", connection["chains"]![0]!.ToString());
 
         harness.Release();
-        Assert.Equal("hello", await (await request).Content.ReadAsStringAsync());
+        Assert.EndsWith("hello", await request);
 
         var rules = (await harness.Core.Client.GetRulesAsync())!["rules"]!.AsArray();
         Assert.Equal(6, rules.Count);
