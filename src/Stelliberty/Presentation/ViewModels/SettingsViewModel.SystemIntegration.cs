@@ -24,8 +24,9 @@ public sealed partial class SystemIntegrationSection : SettingsSection
     {
     }
 
-    /// <summary>The seam to the system's app containers; the program hands in the one for its system.</summary>
-    public ILoopbackExemptions LoopbackExemptions { get; set; } = new NoAppContainers();
+    /// <summary>The seam to the system's app containers: the firewall API on Windows, none elsewhere.</summary>
+    public ILoopbackExemptions LoopbackExemptions { get; set; } =
+        OperatingSystem.IsWindows() ? new WindowsAppContainers() : new NoAppContainers();
 
     public IReadOnlyList<string> SystemProxyHostModes { get; } = new[] { "127.0.0.1", "localhost" };
     public string SystemProxyHostMode { get => P.SystemProxyHostMode; set { P.SystemProxyHostMode = value ?? "127.0.0.1"; Saved(); } }
@@ -62,7 +63,7 @@ public sealed partial class SystemIntegrationSection : SettingsSection
             _uwpItems = LoopbackExemptions.Read().Select(c => new UwpLoopbackItemViewModel(c)).ToList();
             UwpLoopbackStatus = string.Format(L("SystemIntegration.UwpLoopback.Count"), _uwpItems.Count);
         }
-        catch (Exception ex) when (ex is PlatformNotSupportedException or InvalidOperationException or System.IO.IOException)
+        catch (Exception ex) when (ex is PlatformNotSupportedException or InvalidOperationException or System.IO.IOException or System.ComponentModel.Win32Exception)
         {
             _uwpItems = new();
             UwpLoopbackStatus = ex is PlatformNotSupportedException ? L("SystemIntegration.UwpLoopback.NotSupported") : ex.Message;
@@ -97,7 +98,7 @@ public sealed partial class SystemIntegrationSection : SettingsSection
             UwpLoopbackStatus = L("SystemIntegration.UwpLoopback.Saved");
             ShowUwpLoopbackDialog = false;
         }
-        catch (Exception ex) when (ex is PlatformNotSupportedException or InvalidOperationException or System.IO.IOException)
+        catch (Exception ex) when (ex is PlatformNotSupportedException or InvalidOperationException or System.IO.IOException or System.ComponentModel.Win32Exception)
         {
             UwpLoopbackStatus = ex is PlatformNotSupportedException ? L("SystemIntegration.UwpLoopback.NotSupported") : ex.Message;
         }
@@ -122,7 +123,6 @@ public sealed partial class SystemIntegrationSection : SettingsSection
     public string SystemProxyResetText => L("SystemIntegration.SystemProxyResetText");
     public string SystemProxyPacResetText => L("SystemIntegration.SystemProxyResetText");
     public string SystemIntegrationUwpLoopbackTitle => L("SystemIntegration.SystemIntegrationUwpLoopbackTitle");
-    public string SystemIntegrationUwpLoopbackSubtitle => L("SystemIntegration.SystemIntegrationUwpLoopbackSubtitle");
     public string SystemIntegrationUwpLoopbackSearch => L("SystemIntegration.SystemIntegrationUwpLoopbackSearch");
     public string SystemIntegrationSelectAll => L("SystemIntegration.SystemIntegrationSelectAll");
     public string SystemIntegrationInvert => L("SystemIntegration.SystemIntegrationInvert");
