@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
 using IconPacks.Avalonia.MingCuteIcons;
+using Stelliberty.Desktop.Controls;
 using Stelliberty.Desktop.Views.Settings;
 using Stelliberty.Presentation.ViewModels;
 
@@ -62,7 +63,35 @@ public sealed class SettingsView : UserControl
         };
         var scroller = new ScrollViewer { Content = pages };
         Grid.SetRow(scroller, 1);
-        Content = new Grid { RowDefinitions = new RowDefinitions("Auto,*"), Children = { header, scroller } };
+        Content = new Grid { RowDefinitions = new RowDefinitions("Auto,*"), Children = { header, scroller, BuildAccentEditor() } };
+    }
+
+    /// <summary>The custom accent editor: one hex text box, Save and Cancel; a value that is not a colour is refused.</summary>
+    private static Control BuildAccentEditor()
+    {
+        var title = new TextBlock { Classes = { "dialog-title" }, [!TextBlock.TextProperty] = new Binding("Theme.EditTitle") };
+        var input = new TextBox
+        {
+            Classes = { "dialog-input" },
+            [!TextBox.TextProperty] = new Binding("Theme.AccentDraft") { Mode = BindingMode.TwoWay },
+        };
+        AutomationProperties.SetAutomationId(input, "Settings.AccentHexBox");
+        var error = new TextBlock
+        {
+            Classes = { "dialog-error" },
+            [!TextBlock.TextProperty] = new Binding("Theme.AccentError"),
+        };
+        var cancel = new Button { Classes = { "dialog-secondary" }, [!ContentProperty] = new Binding("Theme.CancelText"), [!Button.CommandProperty] = new Binding("Theme.CancelCustomAccentCommand") };
+        var save = new Button { Classes = { "dialog-primary" }, [!ContentProperty] = new Binding("Theme.SaveText"), [!Button.CommandProperty] = new Binding("Theme.SaveCustomAccentCommand") };
+        var footer = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right, Children = { cancel, save } };
+        var dialog = new DialogPanel
+        {
+            PanelWidth = 380,
+            ContentPadding = new Thickness(24),
+            DialogContent = new StackPanel { Spacing = 14, Children = { title, input, error, footer } },
+            [!DialogPanel.IsOpenProperty] = new Binding("Theme.IsEditingAccent"),
+        };
+        return new OverlayDialogHost { DialogContent = dialog, [!OverlayDialogHost.IsOpenProperty] = new Binding("Theme.IsEditingAccent") };
     }
 
     private static Avalonia.Data.Converters.FuncValueConverter<string, bool> PageIs(string page) => new(current => current == page);
