@@ -59,6 +59,10 @@ public class ViewsTests
             Step(() => settings.GoBackCommand.Execute(null), typeof(SettingsClashFeaturesView));
         }
         Step(() => settings.GoBackCommand.Execute(null), typeof(SettingsRootView));
+        Step(() => settings.Root.OpenAppBehaviorCommand.Execute(null), typeof(SettingsAppBehaviorView));
+        Step(() => settings.GoBackCommand.Execute(null), typeof(SettingsRootView));
+        Step(() => settings.Root.OpenDataCommand.Execute(null), typeof(SettingsDataView));
+        Step(() => settings.GoBackCommand.Execute(null), typeof(SettingsRootView));
         Step(() => settings.Root.OpenAboutCommand.Execute(null), typeof(SettingsAboutView));
         Step(() => settings.About.CheckUpdateCommand.Execute(null), typeof(SettingsUpdateView));
         Step(() => settings.GoBackCommand.Execute(null), typeof(SettingsAboutView));
