@@ -23,7 +23,7 @@ public sealed class SettingsView : UserControl
         var back = new Button
         {
             Classes = { "settings-back" },
-            Content = new PackIconMingCuteIcons { Classes = { "icon" }, Width = 18, Height = 18, Kind = (PackIconMingCuteIconsKind)812 },
+            Content = new PackIconMingCuteIcons { Classes = { "icon" }, Width = 18, Height = 18 },
             [!IsVisibleProperty] = new Binding(nameof(SettingsViewModel.CanGoBack)),
             [!Button.CommandProperty] = new Binding(nameof(SettingsViewModel.GoBackCommand)),
         };

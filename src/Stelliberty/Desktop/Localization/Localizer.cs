@@ -34,8 +34,6 @@ public sealed class Localizer
     public string this[string key] =>
         _tables[Language].TryGetValue(key, out var text) || _tables["en"].TryGetValue(key, out text) ? text : key;
 
-    public string Format(string key, params object[] args) => string.Format(this[key], args);
-
     public Entry GetEntry(string key)
     {
         if (!_entries.TryGetValue(key, out var entry))

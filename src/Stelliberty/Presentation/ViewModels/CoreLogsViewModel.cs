@@ -106,8 +106,6 @@ public sealed partial class CoreLogsViewModel : ViewModelBase
         });
     }
 
-    public void StopStream() => _stream?.Cancel();
-
     public void Add(string level, string payload)
     {
         var row = new CoreLogRowViewModel(++_sequence, level, payload);

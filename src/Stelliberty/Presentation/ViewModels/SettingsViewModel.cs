@@ -346,5 +346,4 @@ public sealed class AppInfoState
 public sealed class PlatformState
 {
     public bool IsLinuxDesktop => OperatingSystem.IsLinux();
-    public bool IsWindows => OperatingSystem.IsWindows();
 }
