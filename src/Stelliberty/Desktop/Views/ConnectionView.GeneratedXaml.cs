@@ -328,11 +328,11 @@ public sealed partial class ConnectionView : UserControl
                     Children =
                     {
                         new Border { Classes = { "list-empty-halo" } },
-                        new PackIconMingCuteIcons
+                        (rootObject.BackgroundIcon = new PackIconMingCuteIcons
                         {
                             Classes = { "list-empty-icon" },
                             Kind = PackIconMingCuteIconsKind.ConnectionLine,
-                        },
+                        }),
                     },
                 },
                 new StackPanel { Spacing = 7, Children = { emptyText, emptyHint } },
