@@ -10,6 +10,7 @@ public static class AppHarness
     {
         var app = TestApp.Started();
         app.CreateServices();
+        harness.AppCore = app.Core;
         await app.StartCoreAsync();
         return app;
     }

@@ -52,7 +52,6 @@ public class ConnectionsTests
         Assert.Empty(vm.FilteredConnections);
         Assert.True(vm.EmptyStateVisible);
         window.Close();
-        app.Core!.Stop();
     }
 
     private static JsonNode Snapshot(long upload, long download, params (string Id, string Host, string Chain, string Rule, string Process, long Down)[] connections) =>

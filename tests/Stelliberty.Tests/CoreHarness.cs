@@ -40,6 +40,9 @@ public sealed class CoreHarness : IAsyncDisposable
 
     public Preferences Preferences { get; }
     public CoreManager Core { get; }
+
+    /// <summary>The core the program's App started for this harness, stopped with it.</summary>
+    public CoreManager? AppCore { get; set; }
     public int ServerPort => ((IPEndPoint)_server.LocalEndpoint).Port;
 
     public static string CorePath
@@ -130,6 +133,7 @@ public sealed class CoreHarness : IAsyncDisposable
     {
         Release();
         Core.Stop();
+        AppCore?.Stop();
         _server.Stop();
         await Task.CompletedTask;
     }

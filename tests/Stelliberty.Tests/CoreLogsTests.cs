@@ -35,7 +35,6 @@ public class CoreLogsTests
         Assert.True(await AppHarness.Until(() => vm.WarningLogCount == 2));
         Assert.Equal(infos, vm.DisplayedLogs.Count(l => l.Level == "info"));
         window.Close();
-        app.Core!.Stop();
     }
 
     [AvaloniaFact]

@@ -29,7 +29,6 @@ public class RulesTests
         vm.RefreshListCommand.Execute(null);
         Assert.True(await AppHarness.Until(() => vm.VisibleRows.Count == 2 && vm.VisibleRows[0].Name == "ads"));
         window.Close();
-        app.Core!.Stop();
     }
 
     [AvaloniaFact]

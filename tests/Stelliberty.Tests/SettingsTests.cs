@@ -39,7 +39,6 @@ public class SettingsTests
         Assert.Equal(new object[] { "192.168.0.0/16", "10.0.0.0/8" }, (List<object>)config["lan-allowed-ips"]);
         Assert.Equal("http://127.0.0.1/204", Saved().DelayTestUrl);
         Assert.True(Saved().AllowLan);
-        app.Core!.Stop();
     }
 
     [AvaloniaFact]
@@ -74,7 +73,6 @@ public class SettingsTests
             Assert.Equal(newPort, Saved().MixedPort);
         }
         Assert.Equal(2, notices.Count(n => n.Contains(newPort.ToString())));
-        app.Core!.Stop();
     }
 
     [AvaloniaFact]
@@ -95,7 +93,6 @@ public class SettingsTests
         Assert.Equal(new object[] { "https://dns.example/dns-query", "8.8.8.8" }, (List<object>)section["nameserver"]);
         Assert.Equal("redir-host", section["enhanced-mode"]);
         Assert.Equal("192.168.1.1", ((Dictionary<object, object>)config["hosts"])["router.lan"]);
-        app.Core!.Stop();
     }
 
     [AvaloniaFact]
@@ -123,7 +120,6 @@ public class SettingsTests
         system.ResetSystemProxyBypassCommand.Execute(null);
         Assert.Equal(SystemIntegrationSection.DefaultBypass, system.SystemProxyBypass);
         Assert.True(Saved().SystemProxyPacMode);
-        app.Core!.Stop();
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -21,6 +22,8 @@ namespace Stelliberty.Desktop;
 /// </summary>
 public sealed class App : Avalonia.Application
 {
+    private PosixSignalRegistration? _terminate;
+
     public CoreManager? Core { get; private set; }
     public SettingsViewModel? Settings { get; private set; }
     public ConnectionViewModel? Connections { get; private set; }
@@ -66,8 +69,8 @@ public sealed class App : Avalonia.Application
             CreateServices();
             var window = new MainWindow(this);
             desktop.MainWindow = window;
-            desktop.ShutdownRequested += (_, _) => Core!.Stop();
             desktop.Exit += (_, _) => Core!.Stop();
+            _terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, _ => Core!.Stop());
             window.Opened += async (_, _) => await StartCoreAsync();
         }
         base.OnFrameworkInitializationCompleted();
