@@ -69,6 +69,7 @@ public sealed class App : Avalonia.Application
             CreateServices();
             var window = new MainWindow(this);
             desktop.MainWindow = window;
+            ApplyAppearance();
             desktop.Exit += (_, _) => Core!.Stop();
             _terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, _ => Core!.Stop());
             window.Opened += async (_, _) => await StartCoreAsync();

@@ -1,5 +1,4 @@
 using Avalonia.Controls;
-using Stelliberty.Desktop.ViewModels.Settings;
 
 namespace Stelliberty.Desktop.Views.Settings;
 
