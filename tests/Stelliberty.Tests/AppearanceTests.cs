@@ -75,7 +75,7 @@ public class AppearanceTests
         }
         finally
         {
-            Localizer.Instance.SetLanguage("en");
+            app.Settings.Language.SelectedOption = app.Settings.Language.Options.Single(o => o.Value == "en");
             window.Close();
         }
     }
