@@ -1,10 +1,11 @@
 // Stand-in for the Clash core (the program's host, which can't be had here). Started like the real
 // one, "clash-core -d <dir> -f <config.yaml>", it reads the config (log-level, rules, ports,
 // controller addresses, secret, find-process-mode), serves the REST calls the program uses on the
-// unix socket (and the TCP controller when one is named), and runs mixed-port as a plain HTTP proxy
-// (CONNECT and absolute-URI requests) that always dials direct. Each connection's rule and chain
-// come from matching its host against the rules: DOMAIN, DOMAIN-SUFFIX, DOMAIN-KEYWORD, IP-CIDR and
-// MATCH; other rule types are listed but never match. socks-port and port are read but not served.
+// unix socket (and on the TCP controller when one is named, opened, moved or closed on each
+// reload), and runs mixed-port as a plain HTTP proxy (CONNECT and absolute-URI requests) that
+// always dials direct. Each connection's rule and chain come from matching its host against the
+// rules: DOMAIN, DOMAIN-SUFFIX, DOMAIN-KEYWORD, IP-CIDR and MATCH; other rule types are listed but
+// never match. socks-port and port are read but not served.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -17,63 +18,97 @@ var configPath = Arg("-f") ?? Path.Combine(Arg("-d") ?? ".", "config.yaml");
 var core = new Core();
 core.Load(configPath);
 
-var builder = WebApplication.CreateSlimBuilder();
-builder.Logging.ClearProviders();
-builder.WebHost.ConfigureKestrel(kestrel =>
+WebApplication? controller = null;
+IPEndPoint? controllerEndpoint = null;
+if (core.UnixSocket is { Length: > 0 } socket)
+    File.Delete(socket);
+var app = Api(kestrel =>
 {
     if (core.UnixSocket is { Length: > 0 } socket)
-    {
-        File.Delete(socket);
         kestrel.ListenUnixSocket(socket);
-    }
-    if (core.Controller is { Length: > 0 } controller && IPEndPoint.TryParse(controller.Replace("0.0.0.0", "127.0.0.1"), out var endpoint))
-        kestrel.Listen(endpoint);
-});
-var app = builder.Build();
-app.Use(async (context, next) =>
-{
-    if (core.Secret.Length > 0 && context.Request.Headers.Authorization.ToString() != "Bearer " + core.Secret)
-    {
-        context.Response.StatusCode = 401;
-        await context.Response.WriteAsJsonAsync(new { message = "Unauthorized" });
-        return;
-    }
-    await next();
-});
-app.MapGet("/connections", () => Results.Json(core.Snapshot()));
-app.MapDelete("/connections", () => { core.CloseAll(); return Results.NoContent(); });
-app.MapDelete("/connections/{id}", (string id) => { core.Close(id); return Results.NoContent(); });
-app.MapGet("/rules", () => Results.Json(new { rules = core.Rules.Select(r => new { type = r.Type, payload = r.Payload, proxy = r.Proxy }) }));
-app.MapPut("/configs", async (HttpContext context) =>
-{
-    var body = await JsonSerializer.DeserializeAsync<JsonElement>(context.Request.Body);
-    core.Load(body.TryGetProperty("path", out var path) ? path.GetString()! : configPath);
-    core.Log("info", "[Config] configuration reloaded");
-    return Results.NoContent();
-});
-app.MapGet("/logs", async (HttpContext context, string? level) =>
-{
-    context.Response.ContentType = "application/json";
-    var reader = core.Subscribe(Core.LevelOf(level ?? "info"), out var subscription);
-    try
-    {
-        await foreach (var line in reader.ReadAllAsync(context.RequestAborted))
-        {
-            await context.Response.WriteAsync(line + "\n", context.RequestAborted);
-            await context.Response.Body.FlushAsync(context.RequestAborted);
-        }
-    }
-    catch (OperationCanceledException)
-    {
-    }
-    finally
-    {
-        core.Unsubscribe(subscription);
-    }
 });
 app.Lifetime.ApplicationStopping.Register(core.StopProxy);
 core.Log("info", $"[Core] started with {configPath}");
+await MoveControllerAsync();
 app.Run();
+
+// The REST API, on the unix socket and on the TCP controller alike.
+WebApplication Api(Action<Microsoft.AspNetCore.Server.Kestrel.Core.KestrelServerOptions> listen)
+{
+    var builder = WebApplication.CreateSlimBuilder();
+    builder.Logging.ClearProviders();
+    builder.WebHost.ConfigureKestrel(listen);
+    var api = builder.Build();
+    api.Use(async (context, next) =>
+    {
+        if (core.Secret.Length > 0 && context.Request.Headers.Authorization.ToString() != "Bearer " + core.Secret)
+        {
+            context.Response.StatusCode = 401;
+            await context.Response.WriteAsJsonAsync(new { message = "Unauthorized" });
+            return;
+        }
+        await next();
+    });
+    api.MapGet("/connections", () => Results.Json(core.Snapshot()));
+    api.MapDelete("/connections", () => { core.CloseAll(); return Results.NoContent(); });
+    api.MapDelete("/connections/{id}", (string id) => { core.Close(id); return Results.NoContent(); });
+    api.MapGet("/rules", () => Results.Json(new { rules = core.Rules.Select(r => new { type = r.Type, payload = r.Payload, proxy = r.Proxy }) }));
+    api.MapPut("/configs", async (HttpContext context) =>
+    {
+        var body = await JsonSerializer.DeserializeAsync<JsonElement>(context.Request.Body);
+        core.Load(body.TryGetProperty("path", out var path) ? path.GetString()! : configPath);
+        core.Log("info", "[Config] configuration reloaded");
+        await MoveControllerAsync();
+        return Results.NoContent();
+    });
+    api.MapGet("/logs", async (HttpContext context, string? level) =>
+    {
+        context.Response.ContentType = "application/json";
+        var reader = core.Subscribe(Core.LevelOf(level ?? "info"), out var subscription);
+        try
+        {
+            await foreach (var line in reader.ReadAllAsync(context.RequestAborted))
+            {
+                await context.Response.WriteAsync(line + "\n", context.RequestAborted);
+                await context.Response.Body.FlushAsync(context.RequestAborted);
+            }
+        }
+        catch (OperationCanceledException)
+        {
+        }
+        finally
+        {
+            core.Unsubscribe(subscription);
+        }
+    });
+    return api;
+}
+
+// Opens, moves or closes the TCP controller as the config names it. The old one is stopped
+// without waiting, since the request that moved it may be one of its own.
+async Task MoveControllerAsync()
+{
+    var endpoint = core.Controller is { Length: > 0 } address && IPEndPoint.TryParse(address.Replace("0.0.0.0", "127.0.0.1"), out var parsed) ? parsed : null;
+    if (Equals(endpoint, controllerEndpoint))
+        return;
+    if (controller is { } old)
+        _ = old.StopAsync().ContinueWith(_ => old.DisposeAsync().AsTask());
+    controller = null;
+    controllerEndpoint = endpoint;
+    if (endpoint == null)
+        return;
+    var next = Api(kestrel => kestrel.Listen(endpoint));
+    try
+    {
+        await next.StartAsync();
+        controller = next;
+        core.Log("info", $"[API] external controller listening at {endpoint}");
+    }
+    catch (Exception ex)
+    {
+        core.Log("error", $"[API] external controller {endpoint}: {ex.Message}");
+    }
+}
 
 string? Arg(string name) => Array.IndexOf(args, name) is var i and >= 0 && i + 1 < args.Length ? args[i + 1] : null;
 
@@ -126,7 +161,7 @@ sealed class Core
             .ToList();
         Secret = Text("secret");
         UnixSocket ??= Text("external-controller-unix");
-        Controller ??= Text("external-controller");
+        Controller = Text("external-controller");
         LogLevel = LevelOf(Text("log-level") is { Length: > 0 } level ? level : "info");
         FindProcessMode = Text("find-process-mode");
         var port = int.TryParse(Text("mixed-port"), out var p) ? p : 0;

@@ -76,6 +76,36 @@ public class SettingsTests
     }
 
     [AvaloniaFact]
+    public async Task A_secret_typed_changed_and_cleared_in_port_control_keeps_the_program_talking_to_its_core()
+    {
+        await using var harness = new CoreHarness();
+        var app = await AppHarness.StartAsync(harness);
+        foreach (var secret in new[] { "s3cret", "n3w", "" })
+        {
+            for (var length = secret.Length == 0 ? 0 : 1; length <= secret.Length; length++)
+                app.Settings!.PortControl.ExternalControllerSecret = secret[..length];
+            await app.Core!.ApplyAsync();
+            Assert.NotNull(await app.Core.Client.GetRulesAsync());
+            Assert.NotNull(await new ClashClient(CoreConfig.SocketPath, () => secret).GetRulesAsync());
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task The_external_controller_turned_on_in_port_control_serves_callers_with_the_secret_only()
+    {
+        await using var harness = new CoreHarness(p => p.ExternalControllerSecret = "s3cret");
+        var app = await AppHarness.StartAsync(harness);
+        var address = "127.0.0.1:" + CoreHarness.FreePort();
+        app.Settings!.PortControl.ExternalControllerAddress = address;
+        app.Settings.PortControl.IsExternalControllerEnabled = true;
+        await app.Core!.ApplyAsync();
+        using var http = new HttpClient { BaseAddress = new Uri("http://" + address) };
+        Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await http.GetAsync("/rules")).StatusCode);
+        http.DefaultRequestHeaders.Authorization = new("Bearer", "s3cret");
+        Assert.Equal(System.Net.HttpStatusCode.OK, (await http.GetAsync("/rules")).StatusCode);
+    }
+
+    [AvaloniaFact]
     public async Task Dns_page_replaces_the_profile_dns_only_while_the_override_is_on()
     {
         await using var harness = new CoreHarness(profile: CoreHarness.Profile + "\ndns:\n  enable: false\n  nameserver: [1.1.1.1]\n");

@@ -45,8 +45,9 @@ public sealed class MainWindow : Window
         {
             var button = new Button
             {
-                Classes = { "settings-row", "first", "last" },
+                Classes = { "list-chip" },
                 HorizontalAlignment = HorizontalAlignment.Stretch,
+                HorizontalContentAlignment = HorizontalAlignment.Left,
                 Padding = new Thickness(12, 10),
                 Content = new TextBlock { [!TextBlock.TextProperty] = new LocExtension(key).ProvideValue(null!) },
             };

@@ -107,11 +107,13 @@ public static class CoreConfig
         return config;
     }
 
-    /// <summary>Rewrites config.yaml from the preferences and profile.yaml.</summary>
-    public static void Write(Preferences preferences)
+    /// <summary>Rewrites config.yaml from the preferences and profile.yaml; returns the secret it wrote.</summary>
+    public static string Write(Preferences preferences)
     {
         var profile = File.Exists(ProfilePath) ? File.ReadAllText(ProfilePath) : null;
-        File.WriteAllText(ConfigPath, new Serializer().Serialize(Build(preferences, profile)));
+        var config = Build(preferences, profile);
+        File.WriteAllText(ConfigPath, new Serializer().Serialize(config));
+        return (string)config["secret"]!;
     }
 
     /// <summary>One entry a line, blank lines left out.</summary>

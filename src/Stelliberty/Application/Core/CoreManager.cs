@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Stelliberty.Application.Diagnostics;
 using Stelliberty.Application.Settings;
@@ -9,15 +10,24 @@ namespace Stelliberty.Application.Core;
 
 /// <summary>
 /// Owns the core process: writes its config, starts it as "core -d folder -f config.yaml", stops
-/// it on exit, and reloads it after a preference change that the config holds.
+/// it on exit, and reloads it after a preference change that the config holds. Calls carry the
+/// secret the core was started or last reloaded with; reloads run one at a time.
 /// </summary>
-public sealed class CoreManager(Preferences preferences)
+public sealed class CoreManager
 {
+    private readonly SemaphoreSlim _reloading = new(1, 1);
     private Process? _process;
+    private string _secret = "";
 
-    public Preferences Preferences { get; } = preferences;
+    public CoreManager(Preferences preferences)
+    {
+        Preferences = preferences;
+        Client = new(CoreConfig.SocketPath, () => _secret);
+    }
 
-    public ClashClient Client { get; } = new(CoreConfig.SocketPath, () => preferences.ExternalControllerSecret);
+    public Preferences Preferences { get; }
+
+    public ClashClient Client { get; }
 
     /// <summary>Raised after the core was reloaded with a rewritten config.</summary>
     public event Action? Reloaded;
@@ -25,7 +35,7 @@ public sealed class CoreManager(Preferences preferences)
     /// <summary>Starts the core; returns an error text when it could not be started.</summary>
     public async Task<string?> StartAsync()
     {
-        CoreConfig.Write(Preferences);
+        _secret = CoreConfig.Write(Preferences);
         if (string.IsNullOrWhiteSpace(Preferences.CorePath) || !File.Exists(Preferences.CorePath))
             return Fail($"Core not found: '{Preferences.CorePath}'");
         try
@@ -63,21 +73,30 @@ public sealed class CoreManager(Preferences preferences)
         return message;
     }
 
-    /// <summary>Saves the preferences, rewrites config.yaml and reloads the core.</summary>
+    /// <summary>
+    /// Saves the preferences, rewrites config.yaml and reloads the core, after any reload under
+    /// way; the config's secret is taken up once the core has accepted it.
+    /// </summary>
     public async Task ApplyAsync()
     {
-        Preferences.Save();
-        CoreConfig.Write(Preferences);
-        if (_process is not { HasExited: false })
-            return;
+        await _reloading.WaitAsync();
         try
         {
+            Preferences.Save();
+            var secret = CoreConfig.Write(Preferences);
+            if (_process is not { HasExited: false })
+                return;
             await Client.ReloadAsync(CoreConfig.ConfigPath);
+            _secret = secret;
             Reloaded?.Invoke();
         }
         catch (Exception ex)
         {
             AppLogger.Warning("Core reload failed: " + ex.Message);
+        }
+        finally
+        {
+            _reloading.Release();
         }
     }
 
