@@ -20,12 +20,13 @@ core.Load(configPath);
 
 WebApplication? controller = null;
 IPEndPoint? controllerEndpoint = null;
-if (core.UnixSocket is { Length: > 0 } socket)
-    File.Delete(socket);
 var app = Api(kestrel =>
 {
     if (core.UnixSocket is { Length: > 0 } socket)
+    {
+        File.Delete(socket);
         kestrel.ListenUnixSocket(socket);
+    }
 });
 app.Lifetime.ApplicationStopping.Register(core.StopProxy);
 core.Log("info", $"[Core] started with {configPath}");
