@@ -1,5 +1,8 @@
 using System.Text.Json.Nodes;
+using Avalonia.Automation;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using Stelliberty.Desktop;
 using Stelliberty.Presentation.ViewModels;
 using Xunit;
@@ -16,6 +19,10 @@ public class ConnectionsTests
         var window = new MainWindow(app);
         window.Show();
         window.Show("connections");
+        // While the background icon fades in, the toolbar and the list wait hidden for their batch.
+        var page = window.Page("connections").GetLogicalDescendants().OfType<Control>().ToList();
+        Assert.All(new[] { "Connections.Toolbar", "Connections.ListScroll" },
+            id => Assert.Equal(0, page.Single(c => AutomationProperties.GetAutomationId(c) == id).Opacity));
         var vm = app.Connections!;
 
         var first = harness.GetThroughProxyAsync($"http://localhost:{harness.ServerPort}/a");

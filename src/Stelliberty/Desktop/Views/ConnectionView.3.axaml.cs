@@ -58,6 +58,13 @@ public sealed partial class ConnectionView : UserControl
             },
         };
 
+        // Every batch is set to opacity 0 before the first one plays, so a later batch stays hidden
+        // while earlier batches are still playing.
+        foreach (var control in batches.SelectMany(batch => batch).Where(control => control != null))
+        {
+            control!.Opacity = 0;
+        }
+
         foreach (var batch in batches)
         {
             // Named controls can be null if the XAML did not produce them, so nulls are dropped
@@ -66,13 +73,6 @@ public sealed partial class ConnectionView : UserControl
                 .Where(control => control != null)
                 .Select(control => control!)
                 .ToArray();
-
-            foreach (var control in controls)
-            {
-                // Opacity is set to 0 before awaiting, so a later batch stays hidden while earlier
-                // batches are still playing.
-                control.Opacity = 0;
-            }
 
             // Each batch takes about 300 ms, so two batches take about 600 ms in total.
             await Task.WhenAll(
