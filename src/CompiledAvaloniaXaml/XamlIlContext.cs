@@ -94,7 +94,7 @@ namespace CompiledAvaloniaXaml
         private static readonly PropertyInfo SetterValue = typeof(Setter).GetProperty(nameof(Setter.Value))!;
 
         /// <summary>The property that a setter's value targets: Setter.Value.</summary>
-        public static object bsy() => SetterValue;
+        public static object SetterValueProperty() => SetterValue;
     }
 
     /// <summary>The XML namespaces a style file declares, as the markup extensions may ask for them.</summary>
@@ -111,14 +111,9 @@ namespace CompiledAvaloniaXaml
         public IReadOnlyDictionary<string, IReadOnlyList<AvaloniaXamlIlXmlNamespaceInfo>> XmlNamespaces { get; }
     }
 
-    // The namespaces of PrimitivesStyles, ProxyStyles and SettingsStyles.
-    public class ep { public static readonly XmlNamespaceInfoProvider Singleton = new(("mi", "IconPacks.Avalonia.MingCuteIcons", "IconPacks.Avalonia.MingCuteIcons"), ("controls", "Stelliberty.Desktop.Controls", "stelliberty")); }
-    public class eq { public static readonly XmlNamespaceInfoProvider Singleton = new(("mi", "IconPacks.Avalonia.MingCuteIcons", "IconPacks.Avalonia.MingCuteIcons")); }
-    public class es { public static readonly XmlNamespaceInfoProvider Singleton = new(("mi", "IconPacks.Avalonia.MingCuteIcons", "IconPacks.Avalonia.MingCuteIcons")); }
-
-    public partial class ee
-    {
-        // The namespaces of MenuStyles.
-        public class eo { public static readonly XmlNamespaceInfoProvider Singleton = new(("controls", "Stelliberty.Desktop.Controls", "stelliberty")); }
-    }
+    // The namespaces each style file declares.
+    public class PrimitivesStylesNamespaces { public static readonly XmlNamespaceInfoProvider Singleton = new(("mi", "IconPacks.Avalonia.MingCuteIcons", "IconPacks.Avalonia.MingCuteIcons"), ("controls", "Stelliberty.Desktop.Controls", "stelliberty")); }
+    public class ProxyStylesNamespaces { public static readonly XmlNamespaceInfoProvider Singleton = new(("mi", "IconPacks.Avalonia.MingCuteIcons", "IconPacks.Avalonia.MingCuteIcons")); }
+    public class SettingsStylesNamespaces { public static readonly XmlNamespaceInfoProvider Singleton = new(("mi", "IconPacks.Avalonia.MingCuteIcons", "IconPacks.Avalonia.MingCuteIcons")); }
+    public class MenuStylesNamespaces { public static readonly XmlNamespaceInfoProvider Singleton = new(("controls", "Stelliberty.Desktop.Controls", "stelliberty")); }
 }

@@ -36,11 +36,11 @@ public sealed class App : Avalonia.Application
         Resources.MergedDictionaries.Add((ResourceDictionary)AvaloniaXamlLoader.Load(new Uri("avares://stelliberty/Styles/Theme.axaml")));
         var styles = new Styles();
         var context = XamlIlContext.ForStyles(styles);
-        ee.emf(context, styles);
-        ee.emn(context, styles);
-        ee.emr(context, styles);
-        ee.emv(context, styles);
-        ee.emz(context, styles);
+        AvaloniaResources.PopulatePrimitivesStyles(context, styles);
+        AvaloniaResources.PopulateProxyStyles(context, styles);
+        AvaloniaResources.PopulateMenuStyles(context, styles);
+        AvaloniaResources.PopulateDialogStyles(context, styles);
+        AvaloniaResources.PopulateSettingsStyles(context, styles);
         AvaloniaResources.PopulateListPageStyles(context, styles);
         HomeStylesBuilder.Populate(context, styles);
         Styles.Add(styles);

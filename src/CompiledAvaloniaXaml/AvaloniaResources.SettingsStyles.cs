@@ -15,7 +15,7 @@ using IconPacks.Avalonia.MingCuteIcons;
 
 namespace CompiledAvaloniaXaml
 {
-    public partial class ee
+    public partial class AvaloniaResources
     {
         /// <summary>
         /// Builds every settings and about-page style into the given Styles in a fixed order. Where
@@ -23,11 +23,11 @@ namespace CompiledAvaloniaXaml
         /// here is part of the look. Each OpenStyle must be matched by one CloseStyle, or the
         /// parent stack in the context stays unbalanced.
         /// </summary>
-        public static unsafe void emz(IServiceProvider serviceProvider, Styles target)
+        public static unsafe void PopulateSettingsStyles(IServiceProvider serviceProvider, Styles target)
         {
             // The URI is the base for resolving resources referenced from these styles. The
             // context tracks the parent chain that dynamic resource lookups walk.
-            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { es.Singleton }, "avares://stelliberty/Styles/SettingsStyles.axaml");
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { SettingsStylesNamespaces.Singleton }, "avares://stelliberty/Styles/SettingsStyles.axaml");
             context.RootObject = target;
             context.IntermediateRoot = target;
             var root = target;
@@ -50,7 +50,7 @@ namespace CompiledAvaloniaXaml
             context.PushParent(template);
             // The template body is built lazily through a function pointer, so each button gets
             // its own visual tree when it is templated, not once here.
-            delegate*<IServiceProvider, object> buildTemplate = &XamlClosure_9.Build_1;
+            delegate*<IServiceProvider, object> buildTemplate = &SettingsTemplates.AccentSwatch;
             template.Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)buildTemplate, context);
             context.PopParent();
             templateSetter.Value = template;
@@ -505,7 +505,7 @@ namespace CompiledAvaloniaXaml
                 var extension = new DynamicResourceExtension((object)resourceKey);
                 // The target property is set only while ProvideValue runs and is cleared right
                 // after, so later extensions never see a stale target.
-                context.ProvideTargetProperty = XamlIlHelpers.bsy();
+                context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var binding = extension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 setter.Value = binding;

@@ -24,13 +24,13 @@ using Stelliberty.Desktop.Controls;
 
 namespace CompiledAvaloniaXaml
 {
-    public partial class ee
+    public partial class AvaloniaResources
     {
-        public static unsafe void emf(IServiceProvider serviceProvider, Styles styles)
+        public static unsafe void PopulatePrimitivesStyles(IServiceProvider serviceProvider, Styles styles)
         {
             // The context carries the resource URI so that dynamic resources and bindings created
             // below resolve relative to this style file.
-            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { ep.Singleton }, "avares://stelliberty/Styles/PrimitivesStyles.axaml");
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { PrimitivesStylesNamespaces.Singleton }, "avares://stelliberty/Styles/PrimitivesStyles.axaml");
             context.RootObject = styles;
             context.IntermediateRoot = styles;
             // The root collection stays the outermost parent for the whole build and is popped
@@ -82,7 +82,7 @@ namespace CompiledAvaloniaXaml
                 var resource = new DynamicResourceExtension(resourceKey);
                 // The target property is set only while ProvideValue runs and is cleared right
                 // after, so no later extension sees a stale target.
-                context.ProvideTargetProperty = XamlIlHelpers.bsy();
+                context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var value = resource.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 setter.Value = value;
@@ -104,7 +104,7 @@ namespace CompiledAvaloniaXaml
                     .VisualAncestor(typeof(Button), 0)
                     .Property((IPropertyInfo)TemplatedControl.ForegroundProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                     .Build();
-                context.ProvideTargetProperty = XamlIlHelpers.bsy();
+                context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var value = binding.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 setter.Value = value;
@@ -194,7 +194,7 @@ namespace CompiledAvaloniaXaml
             // A radius of 17 is half the 34 size, which turns the hover background into a circle.
             toolbarIconStyle.Add(ValueSetter(TemplatedControl.CornerRadiusProperty, new CornerRadius(17d, 17d, 17d, 17d)));
             toolbarIconStyle.Add(ResourceSetter(TemplatedControl.ForegroundProperty, "AppTextSecondaryBrush"));
-            toolbarIconStyle.Add(ValueSetter(TemplatedControl.TemplateProperty, DeferredTemplate((IntPtr)(delegate*<IServiceProvider, object>)&XamlClosure_7.Build_1)));
+            toolbarIconStyle.Add(ValueSetter(TemplatedControl.TemplateProperty, DeferredTemplate((IntPtr)(delegate*<IServiceProvider, object>)&PrimitivesTemplates.ToolbarIcon)));
             CloseStyle(toolbarIconStyle);
 
             // The hover state swaps only the background and foreground. Icons bound through
@@ -230,7 +230,7 @@ namespace CompiledAvaloniaXaml
             menuToolbarIconStyle.Add(ValueSetter(TemplatedControl.BorderThicknessProperty, new Thickness(0d, 0d, 0d, 0d)));
             menuToolbarIconStyle.Add(ValueSetter(TemplatedControl.CornerRadiusProperty, new CornerRadius(17d, 17d, 17d, 17d)));
             menuToolbarIconStyle.Add(ResourceSetter(TemplatedControl.ForegroundProperty, "AppTextSecondaryBrush"));
-            menuToolbarIconStyle.Add(ValueSetter(TemplatedControl.TemplateProperty, DeferredTemplate((IntPtr)(delegate*<IServiceProvider, object>)&XamlClosure_7.Build_2)));
+            menuToolbarIconStyle.Add(ValueSetter(TemplatedControl.TemplateProperty, DeferredTemplate((IntPtr)(delegate*<IServiceProvider, object>)&PrimitivesTemplates.MenuToolbarIcon)));
             CloseStyle(menuToolbarIconStyle);
 
             AddResourceStyle(Selectors.Class(ClassOf(typeof(CardMenuButton), "toolbar-icon"), ":pointerover"),
@@ -321,7 +321,7 @@ namespace CompiledAvaloniaXaml
             // The button is not focusable, so clicking a card does not move keyboard focus or draw
             // a focus ring around it.
             cardHitAreaStyle.Add(ValueSetter(InputElement.FocusableProperty, false));
-            cardHitAreaStyle.Add(ValueSetter(TemplatedControl.TemplateProperty, DeferredTemplate((IntPtr)(delegate*<IServiceProvider, object>)&XamlClosure_7.Build_3)));
+            cardHitAreaStyle.Add(ValueSetter(TemplatedControl.TemplateProperty, DeferredTemplate((IntPtr)(delegate*<IServiceProvider, object>)&PrimitivesTemplates.CardHitArea)));
             styles.Add(cardHitAreaStyle);
 
             // Hover and pressed reset the background to transparent and the opacity to 1, so no

@@ -17,12 +17,12 @@ using Avalonia.Styling;
 using IconPacks.Avalonia.MingCuteIcons;
 
 namespace CompiledAvaloniaXaml {
-    public partial class ee {
-        public static unsafe void emn(IServiceProvider serviceProvider, Styles styles) {
+    public partial class AvaloniaResources {
+        public static unsafe void PopulateProxyStyles(IServiceProvider serviceProvider, Styles styles) {
             // Builds the proxy page styles into the given collection. Every PushParent below must
             // be matched by a PopParent, because resource lookups and setters resolve against the
             // current parent stack.
-            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { eq.Singleton }, "avares://stelliberty/Styles/ProxyStyles.axaml");
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { ProxyStylesNamespaces.Singleton }, "avares://stelliberty/Styles/ProxyStyles.axaml");
             context.RootObject = styles;
             context.IntermediateRoot = styles;
             context.PushParent(styles);
@@ -37,7 +37,7 @@ namespace CompiledAvaloniaXaml {
                 context.PushParent(setter);
                 setter.Property = property;
                 var resource = new DynamicResourceExtension(resourceKey);
-                context.ProvideTargetProperty = XamlIlHelpers.bsy();
+                context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 setter.Value = resource.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 context.PopParent();
@@ -65,7 +65,7 @@ namespace CompiledAvaloniaXaml {
             context.PushParent(tabTemplate);
             // The template tree is built lazily on each application, so every tab gets its own
             // underline border rather than sharing one instance.
-            tabTemplate.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)&XamlClosure_8.Build_1, context);
+            tabTemplate.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)&ProxyTemplates.ProxyGroupTab, context);
             context.PopParent();
             tabTemplateSetter.Value = tabTemplate;
             context.PopParent();
@@ -173,13 +173,13 @@ namespace CompiledAvaloniaXaml {
             testButtonStyle.Add(Set(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center));
             testButtonStyle.Add(DynamicSetter(TemplatedControl.ForegroundProperty, "AppTextPrimaryBrush"));
             testButtonStyle.Add(Set(TemplatedControl.TemplateProperty, new ControlTemplate {
-                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)&XamlClosure_8.Build_2, context)
+                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)&ProxyTemplates.DelayTestButton, context)
             }));
             context.PopParent();
             styles.Add(testButtonStyle);
 
             // Targets the presenter named PART_ContentPresenter inside the button template. This
-            // only takes effect if the template supplied through Build_2 contains a
+            // only takes effect if the template supplied through DelayTestButton contains a
             // ContentPresenter with that name.
             var testButtonHoverStyle = new Style {
                 Selector = Selectors.Name(Selectors.OfType(Selectors.Template(Selectors.Class(OfClass(typeof(Button), "delay-test-button"), ":pointerover")), typeof(ContentPresenter)), "PART_ContentPresenter")

@@ -12,13 +12,13 @@ using Avalonia.Styling;
 namespace CompiledAvaloniaXaml
 {
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    public partial class ee
+    public partial class AvaloniaResources
     {
-        public static unsafe void emr(global::System.IServiceProvider serviceProvider, Styles rootInstance)
+        public static unsafe void PopulateMenuStyles(global::System.IServiceProvider serviceProvider, Styles rootInstance)
         {
             // Builds the card-menu styles into rootInstance. Each style is pushed as the parent
             // context while its setters are made, and only then added to the root.
-            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { ee.eo.Singleton }, "avares://stelliberty/Styles/MenuStyles.axaml");
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { MenuStylesNamespaces.Singleton }, "avares://stelliberty/Styles/MenuStyles.axaml");
             context.RootObject = rootInstance;
             context.IntermediateRoot = rootInstance;
             context.PushParent(rootInstance);
@@ -57,7 +57,7 @@ namespace CompiledAvaloniaXaml
             rowStyle.Add(new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
             {
                 Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
-                    (nint)(delegate*<global::System.IServiceProvider, object>)(&ee.XamlClosure_6.Build_1),
+                    (nint)(delegate*<global::System.IServiceProvider, object>)(&MenuTemplates.CardMenuRow),
                     (global::System.IServiceProvider)context)
             }));
             context.PopParent();
@@ -107,7 +107,7 @@ namespace CompiledAvaloniaXaml
             var extension = new DynamicResourceExtension((object)resourceKey);
             // The target property is set only while ProvideValue runs and is cleared straight
             // after. Otherwise it would carry over into the next setter built on the same context.
-            context.ProvideTargetProperty = XamlIlHelpers.bsy();
+            context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
             setter.Value = extension.ProvideValue((global::System.IServiceProvider)context);
             context.ProvideTargetProperty = null;
             context.PopParent();
@@ -115,13 +115,13 @@ namespace CompiledAvaloniaXaml
         }
 
         /// <summary>
-        /// Entry point that returns a fresh Styles instance, filled by emr, on each call.
+        /// Entry point that returns a fresh Styles instance, filled by PopulateMenuStyles, on each call.
         /// </summary>
-        public static Styles ems(global::System.IServiceProvider serviceProvider)
+        public static Styles BuildMenuStyles(global::System.IServiceProvider serviceProvider)
         {
             Styles rootInstance;
             rootInstance = new Styles();
-            ee.emr(serviceProvider, rootInstance);
+            AvaloniaResources.PopulateMenuStyles(serviceProvider, rootInstance);
             return rootInstance;
         }
     }

@@ -135,7 +135,7 @@ namespace CompiledAvaloniaXaml
                     new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
                     {
                         Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
-                            (nint)(delegate*<IServiceProvider, object>)(&XamlClosure_5.Build_1), services)
+                            (nint)(delegate*<IServiceProvider, object>)(&ListPageTemplates.ListChip), services)
                     }),
                 }
             });

@@ -57,14 +57,14 @@ namespace CompiledAvaloniaXaml
     }
 
     // Button.input-inline-icon, ToggleButton.segmented, ToggleButton.radio-card, ToggleButton.chain-chip
-    public static class XamlClosure_4
+    public static class DialogTemplates
     {
-        public static object Build_1(IServiceProvider services) => TemplateParts.Presenter(services, true);
+        public static object InputInlineIcon(IServiceProvider services) => TemplateParts.Presenter(services, true);
 
-        public static object Build_2(IServiceProvider services) =>
+        public static object Segmented(IServiceProvider services) =>
             TemplateParts.Root(services, "SegRoot", TemplateParts.Presenter(services, false));
 
-        public static object Build_3(IServiceProvider services)
+        public static object RadioCard(IServiceProvider services)
         {
             var ring = TemplateParts.Named(services, new Ellipse { Width = 16, Height = 16, StrokeThickness = 1.5 }, "RadioRing");
             ring.Bind(Shape.StrokeProperty, ring.GetResourceObservable("AppBorderBrush"));
@@ -76,31 +76,31 @@ namespace CompiledAvaloniaXaml
             return TemplateParts.Root(services, "CardRoot", grid);
         }
 
-        public static object Build_4(IServiceProvider services) =>
+        public static object ChainChip(IServiceProvider services) =>
             TemplateParts.Root(services, "ChipRoot", TemplateParts.Presenter(services, false));
     }
 
     // Button.list-chip
-    public static class XamlClosure_5
+    public static class ListPageTemplates
     {
-        public static object Build_1(IServiceProvider services) =>
+        public static object ListChip(IServiceProvider services) =>
             TemplateParts.Root(services, "ChipRoot", TemplateParts.Presenter(services, false));
     }
 
     // Button.toolbar-icon, CardMenuButton.toolbar-icon, Button.card-hit-area
-    public static class XamlClosure_7
+    public static class PrimitivesTemplates
     {
-        public static object Build_1(IServiceProvider services) => TemplateParts.Presenter(services, true);
+        public static object ToolbarIcon(IServiceProvider services) => TemplateParts.Presenter(services, true);
 
-        public static object Build_2(IServiceProvider services) => TemplateParts.Presenter(services, true);
+        public static object MenuToolbarIcon(IServiceProvider services) => TemplateParts.Presenter(services, true);
 
-        public static object Build_3(IServiceProvider services) => TemplateParts.Presenter(services, true);
+        public static object CardHitArea(IServiceProvider services) => TemplateParts.Presenter(services, true);
     }
 
     // Button.proxy-group-tab, Button.delay-test-button
-    public static class XamlClosure_8
+    public static class ProxyTemplates
     {
-        public static object Build_1(IServiceProvider services)
+        public static object ProxyGroupTab(IServiceProvider services)
         {
             var underline = TemplateParts.Named(services, new Border
             {
@@ -113,22 +113,19 @@ namespace CompiledAvaloniaXaml
             return new Panel { Children = { TemplateParts.Presenter(services, true), underline } };
         }
 
-        public static object Build_2(IServiceProvider services) => TemplateParts.Presenter(services, true);
+        public static object DelayTestButton(IServiceProvider services) => TemplateParts.Presenter(services, true);
     }
 
     // Button.accent-swatch
-    public static class XamlClosure_9
+    public static class SettingsTemplates
     {
-        public static object Build_1(IServiceProvider services) => TemplateParts.Presenter(services, true);
+        public static object AccentSwatch(IServiceProvider services) => TemplateParts.Presenter(services, true);
     }
 
-    public partial class ee
+    // Button.card-menu-row
+    public static class MenuTemplates
     {
-        // Button.card-menu-row
-        public static class XamlClosure_6
-        {
-            public static object Build_1(IServiceProvider services) =>
-                TemplateParts.Root(services, "MenuRowRoot", TemplateParts.Presenter(services, false));
-        }
+        public static object CardMenuRow(IServiceProvider services) =>
+            TemplateParts.Root(services, "MenuRowRoot", TemplateParts.Presenter(services, false));
     }
 }

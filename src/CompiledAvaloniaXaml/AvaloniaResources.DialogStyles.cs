@@ -16,7 +16,7 @@ using Avalonia.Styling;
 using IconPacks.Avalonia.MingCuteIcons;
 
 namespace CompiledAvaloniaXaml {
-    public partial class ee {
+    public partial class AvaloniaResources {
         /// <summary>
         /// Base URI used to resolve the font family list of the mono detail value.
         /// </summary>
@@ -26,7 +26,7 @@ namespace CompiledAvaloniaXaml {
         /// Fills rootObject in a fixed order that precedence depends on. The service provider is
         /// only handed to the deferred templates.
         /// </summary>
-        public static unsafe void emv(global::System.IServiceProvider serviceProvider, global::Avalonia.Styling.Styles rootObject) {
+        public static unsafe void PopulateDialogStyles(global::System.IServiceProvider serviceProvider, global::Avalonia.Styling.Styles rootObject) {
             var styles = rootObject;
 
             // Text
@@ -98,7 +98,7 @@ namespace CompiledAvaloniaXaml {
                 Set(TemplatedControl.BackgroundProperty, TransparentBrush()),
                 Set(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 SetResource(TemplatedControl.ForegroundProperty, "AppTextTertiaryBrush"),
-                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&XamlClosure_4.Build_1, serviceProvider)));
+                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&DialogTemplates.InputInlineIcon, serviceProvider)));
             // The foreground goes from tertiary to secondary on hover. The icon inherits it.
             AddStyle(styles, OfType<Button>().Class("input-inline-icon").Class(":pointerover"),
                 SetResource(TemplatedControl.ForegroundProperty, "AppTextSecondaryBrush"));
@@ -177,7 +177,7 @@ namespace CompiledAvaloniaXaml {
                 Set(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center),
                 SetResource(TemplatedControl.ForegroundProperty, "AppTextSecondaryBrush"),
                 Set(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)),
-                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&XamlClosure_4.Build_2, serviceProvider)));
+                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&DialogTemplates.Segmented, serviceProvider)));
             // The fade sits on SegRoot, the element the hover and checked rules recolour.
             AddStyle(styles, OfType<ToggleButton>().Class("segmented").Template().OfType<Border>().Name("SegRoot"),
                 Set(Animatable.TransitionsProperty, BrushTransitions(Border.BackgroundProperty, Border.BorderBrushProperty)));
@@ -327,7 +327,7 @@ namespace CompiledAvaloniaXaml {
                 Set(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch),
                 Set(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Left),
                 Set(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)),
-                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&XamlClosure_4.Build_3, serviceProvider)));
+                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&DialogTemplates.RadioCard, serviceProvider)));
             // The fade is on CardRoot, which the hover and checked rules recolour.
             AddStyle(styles, OfType<ToggleButton>().Class("radio-card").Template().OfType<Border>().Name("CardRoot"),
                 Set(Animatable.TransitionsProperty, BrushTransitions(Border.BackgroundProperty, Border.BorderBrushProperty)));
@@ -370,7 +370,7 @@ namespace CompiledAvaloniaXaml {
                 Set(TemplatedControl.FontSizeProperty, 12.5),
                 SetResource(TemplatedControl.ForegroundProperty, "AppTextPrimaryBrush"),
                 Set(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)),
-                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&XamlClosure_4.Build_4, serviceProvider)));
+                Set(TemplatedControl.TemplateProperty, DeferredTemplate(&DialogTemplates.ChainChip, serviceProvider)));
             // The fade is on ChipRoot, the element the hover and checked rules recolour.
             AddStyle(styles, OfType<ToggleButton>().Class("chain-chip").Template().OfType<Border>().Name("ChipRoot"),
                 Set(Animatable.TransitionsProperty, BrushTransitions(Border.BackgroundProperty, Border.BorderBrushProperty)));
