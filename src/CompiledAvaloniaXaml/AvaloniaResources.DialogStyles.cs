@@ -23,12 +23,10 @@ namespace CompiledAvaloniaXaml {
         private const string DialogStylesUri = "avares://stelliberty/Styles/DialogStyles.axaml";
 
         /// <summary>
-        /// Fills rootObject in a fixed order that precedence depends on. The service provider is
+        /// Fills styles in a fixed order that precedence depends on. The service provider is
         /// only handed to the deferred templates.
         /// </summary>
-        public static unsafe void PopulateDialogStyles(global::System.IServiceProvider serviceProvider, global::Avalonia.Styling.Styles rootObject) {
-            var styles = rootObject;
-
+        public static unsafe void PopulateDialogStyles(IServiceProvider serviceProvider, Styles styles) {
             // Text
             AddStyle(styles, OfType<TextBlock>().Class("dialog-title"),
                 Set(TextBlock.FontSizeProperty, 19d),

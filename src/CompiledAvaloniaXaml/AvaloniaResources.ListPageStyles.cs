@@ -9,6 +9,7 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.Templates;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Media.Transformation;
@@ -134,7 +135,7 @@ namespace CompiledAvaloniaXaml
                     new Setter(TemplatedControl.ForegroundProperty, Resource("AppTextSecondaryBrush")),
                     new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
                     {
-                        Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
+                        Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
                             (nint)(delegate*<IServiceProvider, object>)(&ListPageTemplates.ListChip), services)
                     }),
                 }

@@ -1,3 +1,5 @@
+using System;
+using System.ComponentModel;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -5,16 +7,17 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.Templates;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
 namespace CompiledAvaloniaXaml
 {
-    [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
+    [EditorBrowsable(EditorBrowsableState.Never)]
     public partial class AvaloniaResources
     {
-        public static unsafe void PopulateMenuStyles(global::System.IServiceProvider serviceProvider, Styles rootInstance)
+        public static unsafe void PopulateMenuStyles(IServiceProvider serviceProvider, Styles rootInstance)
         {
             // Builds the card-menu styles into rootInstance. Each style is pushed as the parent
             // context while its setters are made, and only then added to the root.
@@ -26,7 +29,7 @@ namespace CompiledAvaloniaXaml
             // Border.card-menu-panel
             var panelStyle = new Style();
             context.PushParent(panelStyle);
-            panelStyle.Selector = Selectors.Class(Selectors.OfType((Selector)null, typeof(Border)), "card-menu-panel");
+            panelStyle.Selector = Selectors.Class(Selectors.OfType(null, typeof(Border)), "card-menu-panel");
             panelStyle.Add(new Setter(Decorator.PaddingProperty, new Thickness(8.0, 8.0, 8.0, 8.0)));
             AddMenuDynamicResourceSetter(context, panelStyle, Border.BackgroundProperty, "AppPopupSurfaceBrush");
             AddMenuDynamicResourceSetter(context, panelStyle, Border.BorderBrushProperty, "AppBorderBrush");
@@ -39,7 +42,7 @@ namespace CompiledAvaloniaXaml
             // Button.card-menu-row
             var rowStyle = new Style();
             context.PushParent(rowStyle);
-            rowStyle.Selector = Selectors.Class(Selectors.OfType((Selector)null, typeof(Button)), "card-menu-row");
+            rowStyle.Selector = Selectors.Class(Selectors.OfType(null, typeof(Button)), "card-menu-row");
             rowStyle.Add(new Setter(Layoutable.MinHeightProperty, 44.0));
             rowStyle.Add(new Setter(TemplatedControl.PaddingProperty, new Thickness(14.0, 11.0, 14.0, 11.0)));
             rowStyle.Add(new Setter(Layoutable.MarginProperty, new Thickness(0.0, 2.0, 0.0, 2.0)));
@@ -56,9 +59,9 @@ namespace CompiledAvaloniaXaml
             // it, so every row gets its own visual tree.
             rowStyle.Add(new Setter(TemplatedControl.TemplateProperty, new ControlTemplate
             {
-                Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
-                    (nint)(delegate*<global::System.IServiceProvider, object>)(&MenuTemplates.CardMenuRow),
-                    (global::System.IServiceProvider)context)
+                Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>(
+                    (nint)(delegate*<IServiceProvider, object>)(&MenuTemplates.CardMenuRow),
+                    context)
             }));
             context.PopParent();
             rootInstance.Add(rowStyle);
@@ -72,7 +75,7 @@ namespace CompiledAvaloniaXaml
             rowHoverStyle.Selector = Selectors.Name(
                 Selectors.OfType(
                     Selectors.Template(
-                        Selectors.Class(Selectors.Class(Selectors.OfType((Selector)null, typeof(Button)), "card-menu-row"), ":pointerover")),
+                        Selectors.Class(Selectors.Class(Selectors.OfType(null, typeof(Button)), "card-menu-row"), ":pointerover")),
                     typeof(Border)),
                 "MenuRowRoot");
             AddMenuDynamicResourceSetter(context, rowHoverStyle, Border.BackgroundProperty, "AppOverlayBrush");
@@ -85,7 +88,7 @@ namespace CompiledAvaloniaXaml
             // This selector has two classes, so it is more specific than the plain row rule. Its
             // foreground therefore wins for rows also marked danger, whatever the order of the
             // styles.
-            dangerRowStyle.Selector = Selectors.Class(Selectors.Class(Selectors.OfType((Selector)null, typeof(Button)), "card-menu-row"), "danger");
+            dangerRowStyle.Selector = Selectors.Class(Selectors.Class(Selectors.OfType(null, typeof(Button)), "card-menu-row"), "danger");
             AddMenuDynamicResourceSetter(context, dangerRowStyle, TemplatedControl.ForegroundProperty, "AppDangerBrush");
             context.PopParent();
             rootInstance.Add(dangerRowStyle);
@@ -104,11 +107,11 @@ namespace CompiledAvaloniaXaml
             var setter = new Setter();
             context.PushParent(setter);
             setter.Property = property;
-            var extension = new DynamicResourceExtension((object)resourceKey);
+            var extension = new DynamicResourceExtension(resourceKey);
             // The target property is set only while ProvideValue runs and is cleared straight
             // after. Otherwise it would carry over into the next setter built on the same context.
             context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
-            setter.Value = extension.ProvideValue((global::System.IServiceProvider)context);
+            setter.Value = extension.ProvideValue(context);
             context.ProvideTargetProperty = null;
             context.PopParent();
             style.Add(setter);
@@ -117,11 +120,10 @@ namespace CompiledAvaloniaXaml
         /// <summary>
         /// Entry point that returns a fresh Styles instance, filled by PopulateMenuStyles, on each call.
         /// </summary>
-        public static Styles BuildMenuStyles(global::System.IServiceProvider serviceProvider)
+        public static Styles BuildMenuStyles(IServiceProvider serviceProvider)
         {
-            Styles rootInstance;
-            rootInstance = new Styles();
-            AvaloniaResources.PopulateMenuStyles(serviceProvider, rootInstance);
+            var rootInstance = new Styles();
+            PopulateMenuStyles(serviceProvider, rootInstance);
             return rootInstance;
         }
     }

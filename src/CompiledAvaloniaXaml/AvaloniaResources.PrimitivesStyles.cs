@@ -9,7 +9,6 @@ using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Data;
-using Avalonia.Data.Core;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
@@ -38,8 +37,8 @@ namespace CompiledAvaloniaXaml
             context.PushParent(styles);
 
             Selector ClassOf(Type type, string className) => Selectors.Class(Selectors.OfType(null, type), className);
-            Selector ListPill(string tag) => Selectors.PropertyEquals(ClassOf(typeof(Border), "list-pill"), (AvaloniaProperty)Control.TagProperty, tag);
-            Selector ColorBar(string tag) => Selectors.PropertyEquals(ClassOf(typeof(Border), "list-color-bar"), (AvaloniaProperty)Control.TagProperty, tag);
+            Selector ListPill(string tag) => Selectors.PropertyEquals(ClassOf(typeof(Border), "list-pill"), Control.TagProperty, tag);
+            Selector ColorBar(string tag) => Selectors.PropertyEquals(ClassOf(typeof(Border), "list-color-bar"), Control.TagProperty, tag);
             Selector TextIn(Selector parent) => Selectors.OfType(Selectors.Child(parent), typeof(TextBlock));
             Selector ContentPresenterOf(Selector button) => Selectors.Name(Selectors.OfType(Selectors.Template(button), typeof(ContentPresenter)), "PART_ContentPresenter");
             Selector SpinnerIn(Selector ancestor) => Selectors.Class(Selectors.OfType(Selectors.Descendant(ancestor), typeof(PackIconMingCuteIcons)), "button-spinner");
@@ -102,7 +101,7 @@ namespace CompiledAvaloniaXaml
                 var binding = new CompiledBindingExtension();
                 binding.Path = new CompiledBindingPathBuilder()
                     .VisualAncestor(typeof(Button), 0)
-                    .Property((IPropertyInfo)TemplatedControl.ForegroundProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
+                    .Property(TemplatedControl.ForegroundProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
                     .Build();
                 context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var value = binding.ProvideValue(context);
@@ -366,9 +365,9 @@ namespace CompiledAvaloniaXaml
 
             // The Tag is matched by equality, so the value must be exactly this string. A
             // different casing falls back to the default colour.
-            AddResourceStyle(Selectors.PropertyEquals(ClassOf(typeof(Border), "signal-dot"), (AvaloniaProperty)Control.TagProperty, "warning"),
+            AddResourceStyle(Selectors.PropertyEquals(ClassOf(typeof(Border), "signal-dot"), Control.TagProperty, "warning"),
                 (Border.BackgroundProperty, "AppWarningBrush"));
-            AddResourceStyle(Selectors.PropertyEquals(ClassOf(typeof(Border), "signal-dot"), (AvaloniaProperty)Control.TagProperty, "danger"),
+            AddResourceStyle(Selectors.PropertyEquals(ClassOf(typeof(Border), "signal-dot"), Control.TagProperty, "danger"),
                 (Border.BackgroundProperty, "AppDangerBrush"));
 
             // List pills

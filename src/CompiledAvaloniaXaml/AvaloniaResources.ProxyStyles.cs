@@ -44,13 +44,13 @@ namespace CompiledAvaloniaXaml {
                 return setter;
             }
 
-            Selector OfClass(Type type, string className) => Selectors.Class(Selectors.OfType((Selector)null, type), className);
+            Selector OfClass(Type type, string className) => Selectors.Class(Selectors.OfType(null, type), className);
 
             // Proxy group tab
             var tabStyle = new Style();
             context.PushParent(tabStyle);
             tabStyle.Selector = OfClass(typeof(Button), "proxy-group-tab");
-            tabStyle.Add(Set(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)));
+            tabStyle.Add(Set(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
             tabStyle.Add(Set(TemplatedControl.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
             tabStyle.Add(Set(TemplatedControl.PaddingProperty, new Thickness(0, 0, 0, 0)));
             tabStyle.Add(Set(Layoutable.MinHeightProperty, 34d));
@@ -145,7 +145,7 @@ namespace CompiledAvaloniaXaml {
             void AddDelayBadgeState(string tag, string brushKey) {
                 var stateStyle = new Style();
                 context.PushParent(stateStyle);
-                stateStyle.Selector = Selectors.PropertyEquals(OfClass(typeof(TextBlock), "delay-badge"), (AvaloniaProperty)Control.TagProperty, tag);
+                stateStyle.Selector = Selectors.PropertyEquals(OfClass(typeof(TextBlock), "delay-badge"), Control.TagProperty, tag);
                 stateStyle.Add(DynamicSetter(TextBlock.ForegroundProperty, brushKey));
                 context.PopParent();
                 styles.Add(stateStyle);
@@ -165,7 +165,7 @@ namespace CompiledAvaloniaXaml {
             testButtonStyle.Add(Set(TemplatedControl.PaddingProperty, new Thickness(3, 1, 3, 1)));
             testButtonStyle.Add(Set(Layoutable.MinWidthProperty, 0d));
             testButtonStyle.Add(Set(Layoutable.MinHeightProperty, 0d));
-            testButtonStyle.Add(Set(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)));
+            testButtonStyle.Add(Set(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
             testButtonStyle.Add(Set(TemplatedControl.BorderThicknessProperty, new Thickness(0, 0, 0, 0)));
             testButtonStyle.Add(Set(TemplatedControl.CornerRadiusProperty, new CornerRadius(7, 7, 7, 7)));
             testButtonStyle.Add(Set(InputElement.CursorProperty, new Cursor(StandardCursorType.Hand)));
@@ -184,7 +184,7 @@ namespace CompiledAvaloniaXaml {
             var testButtonHoverStyle = new Style {
                 Selector = Selectors.Name(Selectors.OfType(Selectors.Template(Selectors.Class(OfClass(typeof(Button), "delay-test-button"), ":pointerover")), typeof(ContentPresenter)), "PART_ContentPresenter")
             };
-            testButtonHoverStyle.Add(Set(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)));
+            testButtonHoverStyle.Add(Set(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
             styles.Add(testButtonHoverStyle);
 
             // Same override for the pressed state, declared after hover so that it wins while both
@@ -192,7 +192,7 @@ namespace CompiledAvaloniaXaml {
             var testButtonPressedStyle = new Style {
                 Selector = Selectors.Name(Selectors.OfType(Selectors.Template(Selectors.Class(OfClass(typeof(Button), "delay-test-button"), ":pressed")), typeof(ContentPresenter)), "PART_ContentPresenter")
             };
-            testButtonPressedStyle.Add(Set(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)));
+            testButtonPressedStyle.Add(Set(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
             styles.Add(testButtonPressedStyle);
 
             // Dims any latency badge inside the test button on hover, to 72% opacity, fading over

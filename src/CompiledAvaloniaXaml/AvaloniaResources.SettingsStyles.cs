@@ -8,6 +8,7 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.Templates;
+using Avalonia.Markup.Xaml.XamlIl.Runtime;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
@@ -23,14 +24,13 @@ namespace CompiledAvaloniaXaml
         /// here is part of the look. Each OpenStyle must be matched by one CloseStyle, or the
         /// parent stack in the context stays unbalanced.
         /// </summary>
-        public static unsafe void PopulateSettingsStyles(IServiceProvider serviceProvider, Styles target)
+        public static unsafe void PopulateSettingsStyles(IServiceProvider serviceProvider, Styles root)
         {
             // The URI is the base for resolving resources referenced from these styles. The
             // context tracks the parent chain that dynamic resource lookups walk.
             var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { SettingsStylesNamespaces.Singleton }, "avares://stelliberty/Styles/SettingsStyles.axaml");
-            context.RootObject = target;
-            context.IntermediateRoot = target;
-            var root = target;
+            context.RootObject = root;
+            context.IntermediateRoot = root;
             // The root stays pushed for the whole build and is popped once, after the last style.
             context.PushParent(root);
 
@@ -51,7 +51,7 @@ namespace CompiledAvaloniaXaml
             // The template body is built lazily through a function pointer, so each button gets
             // its own visual tree when it is templated, not once here.
             delegate*<IServiceProvider, object> buildTemplate = &SettingsTemplates.AccentSwatch;
-            template.Content = global::Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)buildTemplate, context);
+            template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)buildTemplate, context);
             context.PopParent();
             templateSetter.Value = template;
             context.PopParent();
@@ -441,27 +441,27 @@ namespace CompiledAvaloniaXaml
 
             // This pops the root pushed at the start; the parent stack is empty after this.
             context.PopParent();
-            // A name scope is attached only when the target is a StyledElement. The scope is
+            // A name scope is attached only when the root is a StyledElement. The scope is
             // completed either way, so no names can be registered afterwards.
-            if ((object)target is StyledElement element)
+            if ((object)root is StyledElement element)
             {
                 NameScope.SetNameScope(element, context.AvaloniaNameScope);
             }
             context.AvaloniaNameScope.Complete();
 
             // This matches controls of exactly this type that carry the given class.
-            global::Avalonia.Styling.Selector WithClass(Type type, string className)
+            Selector WithClass(Type type, string className)
                 => Selectors.Class(Selectors.OfType(null, type), className);
 
             // This matches the named template part of the given type inside the owner's control
             // template, not a logical child.
-            global::Avalonia.Styling.Selector InTemplate(global::Avalonia.Styling.Selector owner, Type partType, string partName)
+            Selector InTemplate(Selector owner, Type partType, string partName)
                 => Selectors.Name(Selectors.OfType(Selectors.Template(owner), partType), partName);
 
             // The new style is not pushed onto the parent stack. Use it only with Set and
             // SetBrushTransitions; SetResource needs the style pushed through OpenStyle so the
             // resource lookup sees its parent chain.
-            Style NewStyle(global::Avalonia.Styling.Selector selector)
+            Style NewStyle(Selector selector)
             {
                 var created = new Style();
                 created.Selector = selector;
@@ -469,7 +469,7 @@ namespace CompiledAvaloniaXaml
             }
 
             // The style is pushed before use; CloseStyle pops it and adds it to the root.
-            Style OpenStyle(global::Avalonia.Styling.Selector selector)
+            Style OpenStyle(Selector selector)
             {
                 var opened = new Style();
                 context.PushParent(opened);
@@ -502,7 +502,7 @@ namespace CompiledAvaloniaXaml
                 var setter = new Setter();
                 context.PushParent(setter);
                 setter.Property = property;
-                var extension = new DynamicResourceExtension((object)resourceKey);
+                var extension = new DynamicResourceExtension(resourceKey);
                 // The target property is set only while ProvideValue runs and is cleared right
                 // after, so later extensions never see a stale target.
                 context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();

@@ -1,5 +1,6 @@
 namespace CompiledAvaloniaXaml {
     using System;
+    using System.ComponentModel;
     using Avalonia;
     using Avalonia.Controls;
     using Avalonia.Controls.Presenters;
@@ -14,7 +15,7 @@ namespace CompiledAvaloniaXaml {
     /// <summary>
     /// Builds the styles of Styles/HomeStyles.axaml.
     /// </summary>
-    [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
+    [EditorBrowsable(EditorBrowsableState.Never)]
     public static class HomeStylesBuilder {
 
         /// <summary>
@@ -37,7 +38,7 @@ namespace CompiledAvaloniaXaml {
             // the track behind it shows through. Only the template's ContentPresenter, styled
             // below, gives a segment visible colour.
             styles.Add(CreateStyle(segment,
-                new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(16777215U)),
+                new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0D, 0D, 0D, 0D)),
                 new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(9D, 9D, 9D, 9D)),
                 new Setter(TemplatedControl.PaddingProperty, new Thickness(0D, 11D, 0D, 11D)),
@@ -50,7 +51,7 @@ namespace CompiledAvaloniaXaml {
             // background. Hover, press and selected colours therefore target it rather than the
             // button's own Background.
             styles.Add(CreateStyle(TemplatePresenter(segment),
-                new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(16777215U))));
+                new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu))));
 
             // Hover and press share one overlay brush, so pressing gives no extra visual change
             // beyond hover.
