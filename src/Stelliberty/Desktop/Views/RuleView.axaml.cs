@@ -8,7 +8,7 @@ namespace Stelliberty.Desktop.Views
     {
         public RuleView()
         {
-            // Loads rule_view.axaml; without it the page has no controls.
+            // Loads RuleView.axaml; without it the page has no controls.
             InitializeComponent(loadXaml: true);
         }
     }
