@@ -26,7 +26,7 @@ public sealed partial class ConnectionView : UserControl
     /// keeps them in step with the current width of the control, but it also means the call runs on
     /// each redraw.
     /// </summary>
-    public override void Render(Avalonia.Media.DrawingContext context)
+    public override void Render(DrawingContext context)
     {
         base.Render(context);
 
