@@ -28,7 +28,20 @@ public class RulesTests
         Assert.True(await AppHarness.Until(() => vm.VisibleRowCount == 2));
         vm.RefreshListCommand.Execute(null);
         Assert.True(await AppHarness.Until(() => vm.VisibleRows.Count == 2 && vm.VisibleRows[0].Name == "ads"));
-        window.Close();
+
+        var language = app.Settings.Language;
+        try
+        {
+            window.Show("home");
+            language.SelectedOption = language.Options.Single(o => o.Value == "zh-CN");
+            window.Show("rules");
+            Assert.Equal(2, vm.VisibleRowCount);
+        }
+        finally
+        {
+            language.SelectedOption = language.Options.Single(o => o.Value == "en");
+            window.Close();
+        }
     }
 
     [AvaloniaFact]

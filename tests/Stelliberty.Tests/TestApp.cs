@@ -39,10 +39,6 @@ public static class TestApp
 
         private static void Add(string area, string template, object?[] values)
         {
-            // A bool Tag (the Rules page's signal dot) is compared with the string Tags of the
-            // style selectors; that comparison is the framework's, not a binding fault.
-            if (values.Length > 0 && values[^1] is string message && message.EndsWith("is not a valid value for Boolean."))
-                return;
             lock (BindingErrors)
                 BindingErrors.Add($"[{area}] {template} {string.Join(" | ", values)}");
         }
